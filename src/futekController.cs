@@ -122,10 +122,21 @@ class futekController
     private void getNormalData()
     {
         string nd;
+        int errors = 0;
         do
         {
             nd = futek.Normal_Data_Request(deviceHandle);
             normalDataS = nd;
+            // Error replies are asked again for about a second, then the device is taken as gone.
+            if (nd.Equals("Error") && ++errors == 20)
+            {
+                System.Console.WriteLine("could not read normal data...quitting");
+                Module1.exit(-1);
+            }
+            else if (nd.Equals("Error"))
+            {
+                Module1.Sleep(50);
+            }
         } while(nd.Equals("Error"));
         
         normalData = Int32.Parse(normalDataS);

@@ -53,11 +53,18 @@ public class ProgramTests
     }
 
     [Fact]
-    public void errorCountIsAskedAgain()
+    public void errorCountIsAskedAgainButNotForever()
     {
         var (output, _) = run("500000\n500000\nError\nError\n520000\n", "12345", 1);
 
         Assert.Equal(9.8 * 10, Assert.Single(forces(output)), 9);
+
+        // A device that only answers Error from here on ends the program instead of hanging it.
+        var (lost, exitCode) = run("500000\n500000\nError\n", "12345", 1);
+
+        Assert.Contains("could not read normal data...quitting", lost);
+        Assert.Empty(forces(lost));
+        Assert.Equal(255, exitCode);
     }
 
     [Fact]

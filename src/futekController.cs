@@ -128,13 +128,13 @@ class futekController
             nd = futek.Normal_Data_Request(deviceHandle);
             normalDataS = nd;
             // Error replies are asked again for about a second, then the device is taken as gone.
-            if (nd.Equals("Error") && ++errors == 20)
+            if (nd.Equals("Error"))
             {
-                System.Console.WriteLine("could not read normal data...quitting");
-                Module1.exit(-1);
-            }
-            else if (nd.Equals("Error"))
-            {
+                if (++errors == 20)
+                {
+                    System.Console.WriteLine("could not read normal data...quitting");
+                    Module1.exit(-1);
+                }
                 Module1.Sleep(50);
             }
         } while(nd.Equals("Error"));

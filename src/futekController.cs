@@ -61,9 +61,8 @@ class futekController
         do
         {
             System.Console.Write("getting offset value...");
-            string offset = futek.Get_Offset_Value(deviceHandle);
-            offsetValueS = offset;
-            System.Console.WriteLine("offset value = " + offset + "\n");
+            offsetValueS = futek.Get_Offset_Value(deviceHandle);
+            System.Console.WriteLine("offset value = " + offsetValueS + "\n");
         } while (offsetValueS.Equals("Error"));
 
         offsetValue = Int32.Parse(offsetValueS);
@@ -74,9 +73,8 @@ class futekController
         do
         {
             System.Console.Write("getting fullscale value...");
-            string fs = futek.Get_Fullscale_Value(deviceHandle);
-            fullscaleValueS = fs;
-            System.Console.WriteLine("fullscale value = " + fs + "\n");
+            fullscaleValueS = futek.Get_Fullscale_Value(deviceHandle);
+            System.Console.WriteLine("fullscale value = " + fullscaleValueS + "\n");
         } while (fullscaleValueS.Equals("Error"));
 
         fullscaleValue = Int32.Parse(fullscaleValueS);
@@ -87,9 +85,8 @@ class futekController
         do
         {
             System.Console.Write("getting fullscale load...");
-            string fsl = futek.Get_Fullscale_Load(deviceHandle);
-            fullscaleLoadS = fsl;
-            System.Console.WriteLine("fullscale load = " + fsl + "\n");
+            fullscaleLoadS = futek.Get_Fullscale_Load(deviceHandle);
+            System.Console.WriteLine("fullscale load = " + fullscaleLoadS + "\n");
         } while (fullscaleLoadS.Equals("Error"));
 
         fullscaleLoad = Int32.Parse(fullscaleLoadS);
@@ -100,9 +97,8 @@ class futekController
         do
         {
             System.Console.Write("getting decimal point...");
-            string dp = futek.Get_Decimal_Point(deviceHandle);
-            decimalPointS = dp;
-            System.Console.WriteLine("decimal point = " + dp + "\n");
+            decimalPointS = futek.Get_Decimal_Point(deviceHandle);
+            System.Console.WriteLine("decimal point = " + decimalPointS + "\n");
         } while (decimalPointS.Equals("Error"));
 
         decimalPoint = Int32.Parse(decimalPointS);
@@ -113,9 +109,8 @@ class futekController
         do
         {
             System.Console.Write("getting unit code...");
-            string uc = futek.Get_Unit_Code(deviceHandle);
-            unitCodeS = uc;
-            System.Console.WriteLine("unit code = " + uc + "\n");
+            unitCodeS = futek.Get_Unit_Code(deviceHandle);
+            System.Console.WriteLine("unit code = " + unitCodeS + "\n");
         } while (unitCodeS.Equals("Error"));
     }
 
